@@ -1,0 +1,187 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
+using Add2Printer.Settings;
+using Microsoft.Win32;
+using Xunit;
+
+namespace CydaLia.Tests
+{
+    /// <summary>
+    /// Starts the built launcher as its users do, `mono CydaLia.exe <version>` with MONO_IOMAP=all in a
+    /// freshly laid package folder, as root, and reads what it did: the folders under /AddAdd/<version>/,
+    /// the values under LocalMachine\Software\Add2PaperClient and the print client stand-in's calls.
+    /// One class, so the tests that share those values run one after another.
+    /// Mono keeps a process's first view of a registry key for the life of the process, so what the
+    /// launcher recorded is read from Mono's file of the key, and what a test writes it flushes at once.
+    /// </summary>
+    public class LauncherTests
+    {
+        private static readonly string binDir = AppDomain.CurrentDomain.BaseDirectory;
+
+        private static string PackageFolders(string version)
+        {
+            return Path.Combine(Path.GetTempPath(), "CydaLia.Tests", version);
+        }
+
+        private static string LayPackageFolder(string version)
+        {
+            string folder = Path.Combine(PackageFolders(version), Guid.NewGuid().ToString("N"));
+            foreach (string deploy in new[] { "DeployX86", "DeployX64" })
+            {
+                Directory.CreateDirectory(Path.Combine(folder, deploy));
+                File.Copy(Path.Combine(binDir, "Add2Printer.exe"), Path.Combine(folder, deploy, "Add2Printer.exe"));
+            }
+            File.Copy(Path.Combine(binDir, "CydaLia.exe"), Path.Combine(folder, "CydaLia.exe"));
+            File.Copy(Path.Combine(binDir, "System.Deployment.dll"), Path.Combine(folder, "System.Deployment.dll"));
+            return folder;
+        }
+
+        /// <summary>
+        /// Runs the launcher in a new package folder, then waits for the stand-in to record the expected
+        /// number of calls there, and returns the folder.
+        /// </summary>
+        private static string Start(string version, int expectedCalls)
+        {
+            string folder = LayPackageFolder(version);
+            ProcessStartInfo start = new ProcessStartInfo("mono", "CydaLia.exe " + version);
+            start.WorkingDirectory = folder;
+            start.UseShellExecute = false;
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            // A message box then fails at once instead of waiting for a click.
+            start.EnvironmentVariables.Remove("DISPLAY");
+            using (Process launcher = Process.Start(start))
+            {
+                Assert.True(launcher.WaitForExit(60000), "the launcher did not exit");
+                Assert.Equal(0, launcher.ExitCode);
+            }
+            for (int i = 0; i < 100 && Calls(folder).Length < expectedCalls; i++)
+            {
+                Thread.Sleep(100);
+            }
+            return folder;
+        }
+
+        private static string[] Calls(string folder)
+        {
+            string record = Path.Combine(folder, "Add2Printer.calls");
+            return File.Exists(record) ? File.ReadAllLines(record) : new string[0];
+        }
+
+        private static string Recorded(string name)
+        {
+            XDocument values = XDocument.Load("/etc/mono/registry/LocalMachine/software/add2paperclient/values.xml");
+            return values.Root.Elements("value").Where(value => (string)value.Attribute("name") == name).Select(value => value.Value).SingleOrDefault();
+        }
+
+        /// <summary>
+        /// Records both versions, as this process's view of the key may predate the launcher's last start.
+        /// </summary>
+        private static void Record(string deployed, string installed)
+        {
+            ClientSettings.Default.LastDeployedVersion = deployed;
+            ClientSettings.Default.LastInstalledVersion = installed;
+            Registry.LocalMachine.CreateSubKey("Software\\\\Add2PaperClient").Flush();
+        }
+
+        private static void Remove(string version)
+        {
+            foreach (string folder in new[] { "/AddAdd/" + version, PackageFolders(version) })
+            {
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
+        [Fact]
+        public void FirstStartDeploysAlwaysInstallsAndStartsTheClient()
+        {
+            Remove("7.0.0.1");
+            try
+            {
+                // A fresh deploy installs even when the version is already recorded as installed.
+                Record("7.0.0.0", "7.0.0.1");
+                string folder = Start("7.0.0.1", 2);
+
+                Assert.False(Directory.Exists(Path.Combine(folder, "DeployX86")));
+                Assert.False(Directory.Exists(Path.Combine(folder, "DeployX64")));
+                Assert.True(File.Exists("/AddAdd/7.0.0.1/DeployX86/Add2Printer.exe"));
+                Assert.True(File.Exists("/AddAdd/7.0.0.1/DeployX64/Add2Printer.exe"));
+                Assert.Equal(new[] { "Add2Printer.exe install 7.0.0.1", "Add2Printer.exe" }, Calls(folder));
+                Assert.Equal("7.0.0.1", Recorded("LastDeployedVersion"));
+                Assert.Equal("7.0.0.1", Recorded("LastInstalledVersion"));
+            }
+            finally
+            {
+                Remove("7.0.0.1");
+            }
+        }
+
+        [Fact]
+        public void StartForTheInstalledVersionOnlyStartsTheClient()
+        {
+            Remove("7.0.0.2");
+            try
+            {
+                Start("7.0.0.2", 2);
+                string folder = Start("7.0.0.2", 1);
+
+                Assert.True(Directory.Exists(Path.Combine(folder, "DeployX86")));
+                Assert.True(Directory.Exists(Path.Combine(folder, "DeployX64")));
+                Assert.Equal(new[] { "Add2Printer.exe" }, Calls(folder));
+            }
+            finally
+            {
+                Remove("7.0.0.2");
+            }
+        }
+
+        [Fact]
+        public void StartForADeployedButNotInstalledVersionInstallsAgain()
+        {
+            Remove("7.0.0.3");
+            try
+            {
+                Start("7.0.0.3", 2);
+                Record("7.0.0.3", "7.0.0.0");
+                string folder = Start("7.0.0.3", 2);
+
+                Assert.True(Directory.Exists(Path.Combine(folder, "DeployX86")));
+                Assert.True(Directory.Exists(Path.Combine(folder, "DeployX64")));
+                Assert.Equal(new[] { "Add2Printer.exe install 7.0.0.3", "Add2Printer.exe" }, Calls(folder));
+                Assert.Equal("7.0.0.3", Recorded("LastInstalledVersion"));
+            }
+            finally
+            {
+                Remove("7.0.0.3");
+            }
+        }
+
+        [Fact]
+        public void ClientSettingsStoreBoolsAsDwordsAndReadDefaultsOnAnyFailure()
+        {
+            RegistryKey key = Registry.LocalMachine.CreateSubKey("Software\\\\Add2PaperClient");
+
+            ClientSettings.Default.Shortcut = true;
+            Assert.Equal(1, key.GetValue("Shortcut"));
+            Assert.True(ClientSettings.Default.Shortcut);
+            ClientSettings.Default.Shortcut = false;
+            Assert.Equal(0, key.GetValue("Shortcut"));
+            Assert.False(ClientSettings.Default.Shortcut);
+
+            key.SetValue("SpoolServerPort", "9100");
+            Assert.Equal(0, ClientSettings.Default.SpoolServerPort);
+
+            key.DeleteValue("ClientID", false);
+            key.DeleteValue("Delayed", false);
+            Assert.Null(ClientSettings.Default.ClientID);
+            Assert.False(ClientSettings.Default.Delayed);
+            key.Flush();
+        }
+    }
+}
