@@ -93,11 +93,11 @@ namespace CydaLia
                             catch
                             {
                             }
-                            // Moves use relative paths, so they depend on the working directory
-                            // being the package folder; a second run for the same version fails
-                            // because the targets already exist.
-                            Directory.Move("DeployX86", execvPath + "\\DeployX86");
-                            Directory.Move("DeployX64", execvPath + "\\DeployX64");
+                            // Moves take the package folder from the launcher's own folder, as the
+                            // elevated relaunch starts in the system folder; a second run for the
+                            // same version fails because the targets already exist.
+                            Directory.Move(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeployX86"), execvPath + "\\DeployX86");
+                            Directory.Move(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeployX64"), execvPath + "\\DeployX64");
                             // Recorded only after both moves succeed, so a partial move is retried
                             // on the next start.
                             ClientSettings.Default.LastDeployedVersion = functionalVersion;
@@ -133,10 +133,12 @@ namespace CydaLia
                     {
                         // Starting the service can throw when it is not installed or access is
                         // denied; the client then runs directly from the versioned folder.
-                        ServiceController schSvr = new ServiceController("Add Add Add");
-                        if (schSvr.Status != ServiceControllerStatus.Running)
+                        using (ServiceController schSvr = new ServiceController("Add Add Add"))
                         {
-                            schSvr.Start();
+                            if (schSvr.Status != ServiceControllerStatus.Running)
+                            {
+                                schSvr.Start();
+                            }
                         }
                     }
                     catch

@@ -15,8 +15,8 @@ namespace CydaLia.Tests
     /// freshly laid package folder, as root, and reads what it did: the folders under /AddAdd/<version>/,
     /// the values under LocalMachine\Software\Add2PaperClient and the print client stand-in's calls.
     /// One class, so the tests that share those values run one after another.
-    /// Mono keeps a process's first view of a registry key for the life of the process, so what the
-    /// launcher recorded is read from Mono's file of the key, and what a test writes it flushes at once.
+    /// Mono keeps a process's view of a registry key while a handle to it is open, so what the launcher
+    /// recorded is read from Mono's file of the key, and each read and write here opens the key anew.
     /// </summary>
     public class LauncherTests
     {
@@ -41,14 +41,15 @@ namespace CydaLia.Tests
         }
 
         /// <summary>
-        /// Runs the launcher in a new package folder, then waits for the stand-in to record the expected
-        /// number of calls there, and returns the folder.
+        /// Runs the launcher of a new package folder in that folder or in the given working directory,
+        /// then waits for the stand-in to record the expected number of calls there, and returns the folder.
         /// </summary>
-        private static string Start(string version, int expectedCalls)
+        private static string Start(string version, int expectedCalls, string workingDirectory = null)
         {
             string folder = LayPackageFolder(version);
-            ProcessStartInfo start = new ProcessStartInfo("mono", "CydaLia.exe " + version);
-            start.WorkingDirectory = folder;
+            workingDirectory = workingDirectory ?? folder;
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(folder, "CydaLia.exe") + "\" " + version);
+            start.WorkingDirectory = workingDirectory;
             start.UseShellExecute = false;
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             // A message box then fails at once instead of waiting for a click.
@@ -58,7 +59,7 @@ namespace CydaLia.Tests
                 Assert.True(launcher.WaitForExit(60000), "the launcher did not exit");
                 Assert.Equal(0, launcher.ExitCode);
             }
-            for (int i = 0; i < 100 && Calls(folder).Length < expectedCalls; i++)
+            for (int i = 0; i < 100 && Calls(workingDirectory).Length < expectedCalls; i++)
             {
                 Thread.Sleep(100);
             }
@@ -84,7 +85,6 @@ namespace CydaLia.Tests
         {
             ClientSettings.Default.LastDeployedVersion = deployed;
             ClientSettings.Default.LastInstalledVersion = installed;
-            Registry.LocalMachine.CreateSubKey("Software\\\\Add2PaperClient").Flush();
         }
 
         private static void Remove(string version)
@@ -119,6 +119,25 @@ namespace CydaLia.Tests
             finally
             {
                 Remove("7.0.0.1");
+            }
+        }
+
+        [Fact]
+        public void ElevatedRelaunchInTheSystemFolderDeploysFromThePackageFolder()
+        {
+            Remove("7.0.0.4");
+            try
+            {
+                string system = Directory.CreateDirectory(Path.Combine(PackageFolders("7.0.0.4"), "system")).FullName;
+                string folder = Start("7.0.0.4", 2, system);
+
+                Assert.False(Directory.Exists(Path.Combine(folder, "DeployX86")));
+                Assert.True(File.Exists("/AddAdd/7.0.0.4/DeployX64/Add2Printer.exe"));
+                Assert.Equal(new[] { "Add2Printer.exe install 7.0.0.4", "Add2Printer.exe" }, Calls(system));
+            }
+            finally
+            {
+                Remove("7.0.0.4");
             }
         }
 
@@ -165,23 +184,28 @@ namespace CydaLia.Tests
         [Fact]
         public void ClientSettingsStoreBoolsAsDwordsAndReadDefaultsOnAnyFailure()
         {
-            RegistryKey key = Registry.LocalMachine.CreateSubKey("Software\\\\Add2PaperClient");
-
             ClientSettings.Default.Shortcut = true;
-            Assert.Equal(1, key.GetValue("Shortcut"));
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\\\Add2PaperClient"))
+            {
+                Assert.Equal(1, key.GetValue("Shortcut"));
+            }
             Assert.True(ClientSettings.Default.Shortcut);
             ClientSettings.Default.Shortcut = false;
-            Assert.Equal(0, key.GetValue("Shortcut"));
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\\\Add2PaperClient"))
+            {
+                Assert.Equal(0, key.GetValue("Shortcut"));
+            }
             Assert.False(ClientSettings.Default.Shortcut);
 
-            key.SetValue("SpoolServerPort", "9100");
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey("Software\\\\Add2PaperClient"))
+            {
+                key.SetValue("SpoolServerPort", "9100");
+                key.DeleteValue("ClientID", false);
+                key.DeleteValue("Delayed", false);
+            }
             Assert.Equal(0, ClientSettings.Default.SpoolServerPort);
-
-            key.DeleteValue("ClientID", false);
-            key.DeleteValue("Delayed", false);
             Assert.Null(ClientSettings.Default.ClientID);
             Assert.False(ClientSettings.Default.Delayed);
-            key.Flush();
         }
     }
 }

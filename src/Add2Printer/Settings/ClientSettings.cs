@@ -11,14 +11,17 @@ namespace Add2Printer.Settings
     {
         private  void set(object value, [CallerMemberName]string key = "")
         {
-            if (value is bool)
+            using (RegistryKey settings = Registry.LocalMachine.CreateSubKey("Software\\\\Add2PaperClient"))
             {
-                // Booleans are stored as 1 or 0 and read back by comparing with zero.
-                Registry.LocalMachine.CreateSubKey("Software\\\\Add2PaperClient").SetValue(key, (bool)value ? 1 : 0);
-            }
-            else
-            {
-                Registry.LocalMachine.CreateSubKey("Software\\\\Add2PaperClient").SetValue(key, value);
+                if (value is bool)
+                {
+                    // Booleans are stored as 1 or 0 and read back by comparing with zero.
+                    settings.SetValue(key, (bool)value ? 1 : 0);
+                }
+                else
+                {
+                    settings.SetValue(key, value);
+                }
             }
         }
 
@@ -30,15 +33,18 @@ namespace Add2Printer.Settings
         {
             try
             {
-                if (typeof(T) == typeof(bool))
+                using (RegistryKey settings = Registry.LocalMachine.OpenSubKey("Software\\\\Add2PaperClient"))
                 {
-                    // The dynamic step lets the bool result be cast to T, which a direct cast from
-                    // bool to a generic T does not allow.
-                    return (T)(dynamic)((int)Registry.LocalMachine.OpenSubKey("Software\\\\Add2PaperClient").GetValue(key) != 0);
-                }
-                else
-                {
-                    return (T)Registry.LocalMachine.OpenSubKey("Software\\\\Add2PaperClient").GetValue(key);
+                    if (typeof(T) == typeof(bool))
+                    {
+                        // The dynamic step lets the bool result be cast to T, which a direct cast from
+                        // bool to a generic T does not allow.
+                        return (T)(dynamic)((int)settings.GetValue(key) != 0);
+                    }
+                    else
+                    {
+                        return (T)settings.GetValue(key);
+                    }
                 }
             }
             catch
