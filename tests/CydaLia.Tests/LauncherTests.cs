@@ -79,7 +79,7 @@ namespace CydaLia.Tests
         }
 
         /// <summary>
-        /// Records both versions, as this process's view of the key may predate the launcher's last start.
+        /// Records both versions, whatever earlier starts left there.
         /// </summary>
         private static void Record(string deployed, string installed)
         {
