@@ -1,9 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Threading;
-using System.Xml.Linq;
 using Add2Printer.Settings;
 using Microsoft.Win32;
 using Xunit;
@@ -15,8 +13,8 @@ namespace CydaLia.Tests
     /// freshly laid package folder, as root, and reads what it did: the folders under /AddAdd/<version>/,
     /// the values under LocalMachine\Software\Add2PaperClient and the print client stand-in's calls.
     /// One class, so the tests that share those values run one after another.
-    /// Mono keeps a process's view of a registry key while a handle to it is open, so what the launcher
-    /// recorded is read from Mono's file of the key, and each read and write here opens the key anew.
+    /// Mono keeps a process's view of a registry key while a handle to it is open, so each read and write
+    /// here, ClientSettings' own included, opens the key anew and sees what the launcher recorded.
     /// </summary>
     public class LauncherTests
     {
@@ -72,12 +70,6 @@ namespace CydaLia.Tests
             return File.Exists(record) ? File.ReadAllLines(record) : new string[0];
         }
 
-        private static string Recorded(string name)
-        {
-            XDocument values = XDocument.Load("/etc/mono/registry/LocalMachine/software/add2paperclient/values.xml");
-            return values.Root.Elements("value").Where(value => (string)value.Attribute("name") == name).Select(value => value.Value).SingleOrDefault();
-        }
-
         /// <summary>
         /// Records both versions, whatever earlier starts left there.
         /// </summary>
@@ -113,8 +105,8 @@ namespace CydaLia.Tests
                 Assert.True(File.Exists("/AddAdd/7.0.0.1/DeployX86/Add2Printer.exe"));
                 Assert.True(File.Exists("/AddAdd/7.0.0.1/DeployX64/Add2Printer.exe"));
                 Assert.Equal(new[] { "Add2Printer.exe install 7.0.0.1", "Add2Printer.exe" }, Calls(folder));
-                Assert.Equal("7.0.0.1", Recorded("LastDeployedVersion"));
-                Assert.Equal("7.0.0.1", Recorded("LastInstalledVersion"));
+                Assert.Equal("7.0.0.1", ClientSettings.Default.LastDeployedVersion);
+                Assert.Equal("7.0.0.1", ClientSettings.Default.LastInstalledVersion);
             }
             finally
             {
@@ -173,7 +165,7 @@ namespace CydaLia.Tests
                 Assert.True(Directory.Exists(Path.Combine(folder, "DeployX86")));
                 Assert.True(Directory.Exists(Path.Combine(folder, "DeployX64")));
                 Assert.Equal(new[] { "Add2Printer.exe install 7.0.0.3", "Add2Printer.exe" }, Calls(folder));
-                Assert.Equal("7.0.0.3", Recorded("LastInstalledVersion"));
+                Assert.Equal("7.0.0.3", ClientSettings.Default.LastInstalledVersion);
             }
             finally
             {
